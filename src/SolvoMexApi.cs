@@ -1,4 +1,5 @@
 using SolvoMex.Auth.DataTypes;
+using SolvoMex.Core.Auth;
 using SolvoMex.Core.Data;
 using SolvoMex.Core.DataTypes;
 using System.Text.Json;
