@@ -18,9 +18,8 @@ public interface IApiRequest
 }
 
 /// <summary>
-/// Sends requests over the HttpClient it is given, bodies as JSON with the web defaults. A 2xx reply
-/// is okay and its JSON is read into Result; any other reply, or a failed call, comes back as a
-/// not-okay result whose Message is the reply's text or the error, never as a throw.
+/// Sends JSON with the web defaults over the given HttpClient. A 2xx reply is okay, its JSON read
+/// into Result; any other reply or a failed call is a not-okay result, never a throw.
 /// </summary>
 public class ApiRequest : IApiRequest
 {
@@ -58,8 +57,8 @@ public class ApiRequest : IApiRequest
         => await SendAsync<string>(HttpMethod.Delete, url, null, headers, false, false, cancellationToken);
 
     /// <summary>
-    /// With readJson false the reply is not parsed: its text is the Message. Only a GET marked
-    /// cacheable is answered from memory once it has succeeded.
+    /// The reply's text is the Message; with readJson it is also read into Result. Only a GET
+    /// marked cacheable is answered from memory once it has succeeded.
     /// </summary>
     private async ValueTask<TResult<TResponse>> SendAsync<TResponse>(HttpMethod method, string url, HttpContent? content, IDictionary<string, string>? headers, bool isCacheable, bool readJson, CancellationToken cancellationToken)
     {
@@ -77,10 +76,8 @@ public class ApiRequest : IApiRequest
                 if (isCacheable)
                     cache[url] = text;
             }
-            TResult<TResponse> result = new() { Status = TResultStatus.Success };
-            if (!readJson)
-                result.Message = text;
-            else if (text.Length > 0)
+            TResult<TResponse> result = new() { Status = TResultStatus.Success, Message = text };
+            if (readJson && text.Length > 0)
                 result.Result = JsonSerializer.Deserialize<TResponse>(text, JsonOptions)!;
             return result;
         }

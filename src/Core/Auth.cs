@@ -33,9 +33,6 @@ public interface IClientAuth
     ValueTask<TResult> UpdatePassword(string password, Guid? accountToken = null);
 }
 
-/// <summary>
-/// The request surface of the sign-in server: IApiRequest's, with the session header and BaseURL.
-/// </summary>
 public interface ISolvoMexApi : IApiRequest
 {
 }

@@ -25,7 +25,7 @@ public class TestServer : HttpMessageHandler
 
     public string Header(int index) => string.Join(",", Requests[index].Request.Headers.GetValues("x-solvomex-state"));
 
-    /// <summary>The wiring a caller writes, with every option URL set unless setup blanks it.</summary>
+    /// <summary>The caller's wiring.</summary>
     public (IClientAuth Auth, ISolvoMexApi Api, AppState AppState) Build(ISessionState? sessionState = null, Action<AuthOptions>? setup = null)
     {
         AppState appState = new();
