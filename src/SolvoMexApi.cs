@@ -2,8 +2,6 @@ using SolvoMex.Auth.DataTypes;
 using SolvoMex.Core.Auth;
 using SolvoMex.Core.Data;
 using SolvoMex.Core.DataTypes;
-using System.Text.Json;
-using SolvoMex.Core.Extensions;
 
 namespace SolvoMex.Auth;
 
