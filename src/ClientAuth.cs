@@ -93,7 +93,7 @@ public class ClientAuth : IClientAuth
     /// A user counts as logged in when Role is above zero, which holds after sign-in while
     /// LoginInfo.Roles defaults to 1.
     /// </summary>
-    public bool IsLoggedIn => User.Role > 0;
+    public bool IsLoggedIn => User.Role > UserRoles.Guest;
 
     /// <summary>
     /// Roles are bit flags: a match on any shared bit passes, e.g. role 3 passes for User.Role 1.

@@ -1,5 +1,4 @@
-using System.Text.Encodings.Web;
-using System.Text.Json;
+using SolvoMex.Auth.Constants;
 using System.Text.Json.Serialization;
 
 namespace SolvoMex.Auth.DataTypes;
@@ -20,5 +19,5 @@ public class LoginInfo
     /// Defaults to 1 (User) when the reply has no roles field.
     /// </summary>
     [JsonPropertyName("roles")]
-    public int Roles { get; set; } = 1;
+    public int Roles { get; set; } = UserRoles.User;
 }
